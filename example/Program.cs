@@ -24,7 +24,7 @@ namespace ReligionVictory.Example
             infos.maUnits.Add(new InfoUnit());
             // The game's one diplomacy between the players is neither peace nor hostile.
             infos.maDiplomacies.Add(new InfoDiplomacy());
-            infos.maVictories.Add(new InfoVictory { mEncyclopediaText = { mzText = "Religious Victory" } });
+            infos.maVictories.Add(new InfoVictory { mzType = "VICTORY_RELIGION" });
             infos.maVictories.Add(new InfoVictory { miPercentVP = 50 });
             game.maEnabledVictories.UnionWith(new[] { RELIGIOUS, POINTS });
 

@@ -274,9 +274,9 @@ namespace ReligionVictory
                             }
                         }
                     }
-                    // This victory is recognised by its encyclopedia text. It always returns here,
-                    // so miMinTurns is never applied to it.
-                    if ((pInfo.mEncyclopediaText).TEXT() == "Religious Victory")
+                    // This victory is recognised by its type, which no language changes. It always
+                    // returns here, so miMinTurns is never applied to it.
+                    if (pInfo.mzType == "VICTORY_RELIGION")
                     {
                         Debug.Log("Inside religious victoy check");
                         for (PlayerType ePlayer2 = 0; ePlayer2 < __instance.getNumPlayers(); ePlayer2++)

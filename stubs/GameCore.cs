@@ -36,6 +36,7 @@ namespace TenCrowns.GameCore
 
     public class InfoVictory
     {
+        public string mzType = "";
         public bool mbConquest;
         public bool mbAmbitions;
         public int miPercentVP;
