@@ -15,12 +15,6 @@ namespace TenCrowns.GameCore
     public enum VictoryType { NONE = -1 }
     public enum DiplomacyType { NONE = -1 }
 
-    public class TextVariable
-    {
-        public string mzText = "";
-        public string TEXT() => mzText;
-    }
-
     public class InfoUnit
     {
         public ReligionType meSpreadReligion = ReligionType.NONE;
@@ -42,7 +36,6 @@ namespace TenCrowns.GameCore
         public int miPercentVP;
         public int miOpponentMaxPointPercent;
         public int miMinTurns;
-        public TextVariable mEncyclopediaText = new TextVariable();
     }
 
     public class InfoGlobals

@@ -13,7 +13,6 @@ namespace ReligionVictory.Tests
     /// <summary>
     /// A small game in the stand-in: players 0, 1 and 2 on teams 0, 1 and 2, and player 3 on team 0
     /// with no state religion. Player 0's state religion is 0; the missionary spreads 1; 2 is pagan.
-    /// The religious victory's encyclopedia text is in French, as in a game not run in English.
     /// </summary>
     public class World
     {
@@ -32,7 +31,7 @@ namespace ReligionVictory.Tests
             infos.maUnits.AddRange(new[] { new InfoUnit { meSpreadReligion = SPREAD, mbReligious = true }, new InfoUnit { mbCaravan = true }, new InfoUnit() });
             // Diplomacy 0, the game's, is neither peace nor hostile.
             infos.maDiplomacies.AddRange(new[] { new InfoDiplomacy(), new InfoDiplomacy { mbPeace = true }, new InfoDiplomacy { mbHostile = true } });
-            infos.maVictories.Add(new InfoVictory { mzType = "VICTORY_RELIGION", miMinTurns = 10, mEncyclopediaText = { mzText = "Victoire religieuse" } });
+            infos.maVictories.Add(new InfoVictory { mzType = "VICTORY_RELIGION", miMinTurns = 10 });
             infos.maVictories.Add(new InfoVictory());
             infos.Globals.MAX_AMBITIONS = 10;
             game.maEnabledVictories.UnionWith(new[] { RELIGIOUS, POINTS });
