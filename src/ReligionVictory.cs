@@ -222,7 +222,7 @@ namespace ReligionVictory
                     }
                     if (pInfo.mbAmbitions)
                     {
-                        bool flag = false;
+                        bool bAmbitionsFinished = false;
                         for (PlayerType ePlayer = 0; ePlayer < __instance.getNumPlayers(); ePlayer++)
                         {
                             if (__instance.player(ePlayer).getTeam() == eTeam)
@@ -233,11 +233,11 @@ namespace ReligionVictory
                                 // this check for the whole team.
                                 if (iNumFinished >= __instance.infos().Globals.MAX_AMBITIONS)
                                 {
-                                    flag = true;
+                                    bAmbitionsFinished = true;
                                 }
                             }
                         }
-                        if (!flag)
+                        if (!bAmbitionsFinished)
                         {
                             __result = false;
                             return false;
@@ -302,19 +302,19 @@ namespace ReligionVictory
                                 }
                                 if (shouldCount)
                                 {
-                                    int num = 0;
+                                    int iNumReligionCities = 0;
                                     // Cities of every player with the state religion count toward
                                     // the total, not only the team's own cities.
                                     for (PlayerType eOther = 0; eOther < __instance.getNumPlayers(); eOther++)
                                     {
-                                        num += __instance.player(eOther).countReligionCities(eState);
+                                        iNumReligionCities += __instance.player(eOther).countReligionCities(eState);
                                     }
-                                    Debug.Log("Progress: " + num.ToString() + " / " + __instance.getNumCities().ToString());
+                                    Debug.Log("Progress: " + iNumReligionCities.ToString() + " / " + __instance.getNumCities().ToString());
                                     // The threshold is three quarters of all cities, compared as a
                                     // double. For example, 10 cities gives 7.5, so 8 believing
                                     // cities are needed. A qualifying holy city means there is at
                                     // least one city.
-                                    if (__instance.getNumCities() * 0.75 <= num)
+                                    if (__instance.getNumCities() * 0.75 <= iNumReligionCities)
                                     {
                                         __result = true;
                                         return false;
