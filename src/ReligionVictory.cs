@@ -139,8 +139,8 @@ namespace ReligionVictory
                             eTribeTile = TribeType.NONE;
                         }
                     }
-                    TeamType eTeamA = ((ePlayerUnit != PlayerType.NONE) ? __instance.game().player(ePlayerUnit).getTeam() : TeamType.NONE);
-                    TeamType eTeamB = ((ePlayerTile != PlayerType.NONE) ? __instance.game().player(ePlayerTile).getTeam() : TeamType.NONE);
+                    TeamType eTeamA = (ePlayerUnit != PlayerType.NONE) ? __instance.game().player(ePlayerUnit).getTeam() : TeamType.NONE;
+                    TeamType eTeamB = (ePlayerTile != PlayerType.NONE) ? __instance.game().player(ePlayerTile).getTeam() : TeamType.NONE;
                     // Equal teams allow entry. This includes two tribes, where both sides resolve
                     // to TeamType.NONE.
                     if (eTeamA == eTeamB)
@@ -164,7 +164,7 @@ namespace ReligionVictory
                     InfoDiplomacy infoDiplomacy = __instance.infos().diplomacy(__instance.game().getDiplomacy(eTeamA, eTribeUnit, eTeamB, eTribeTile));
                     // Caravans only need a relation that is not hostile. Every other unit needs
                     // peace.
-                    __result = (__instance.infos().unit(eUnit).mbCaravan ? (!infoDiplomacy.mbHostile) : infoDiplomacy.mbPeace);
+                    __result = __instance.infos().unit(eUnit).mbCaravan ? !infoDiplomacy.mbHostile : infoDiplomacy.mbPeace;
                     return false;
                 }
             }
@@ -212,7 +212,7 @@ namespace ReligionVictory
                         {
                             // Conquest fails if any other team is still alive and has not
                             // surrendered. The one exception is a human team allied to eTeam.
-                            if (!(eTeam != eLoopTeam) || !__instance.isTeamAlive(eLoopTeam) || __instance.isTeamSurrendered(eLoopTeam) || (__instance.getTeamAlliance(eLoopTeam) == eTeam && __instance.isTeamHuman(eLoopTeam)))
+                            if (eTeam == eLoopTeam || !__instance.isTeamAlive(eLoopTeam) || __instance.isTeamSurrendered(eLoopTeam) || (__instance.getTeamAlliance(eLoopTeam) == eTeam && __instance.isTeamHuman(eLoopTeam)))
                             {
                                 continue;
                             }
@@ -262,12 +262,12 @@ namespace ReligionVictory
                             __result = false;
                             return false;
                         }
-                        for (TeamType eLoopTeam2 = 0; eLoopTeam2 < __instance.getNumTeams(); eLoopTeam2++)
+                        for (TeamType eLoopTeam = 0; eLoopTeam < __instance.getNumTeams(); eLoopTeam++)
                         {
                             // Any living opponent above the allowed share of our VPs blocks the
                             // win. For example, at 50 percent with iVP 40, an opponent with 21 VP
                             // blocks it (2100 > 2000).
-                            if (__instance.isTeamAlive(eLoopTeam2) && !(eTeam == eLoopTeam2) && __instance.countTeamVPs(eLoopTeam2) * 100 > iVP * pInfo.miOpponentMaxPointPercent)
+                            if (__instance.isTeamAlive(eLoopTeam) && eTeam != eLoopTeam && __instance.countTeamVPs(eLoopTeam) * 100 > iVP * pInfo.miOpponentMaxPointPercent)
                             {
                                 __result = false;
                                 return false;
@@ -279,13 +279,13 @@ namespace ReligionVictory
                     if (pInfo.mzType == "VICTORY_RELIGION")
                     {
                         Debug.Log("Inside religious victoy check");
-                        for (PlayerType ePlayer2 = 0; ePlayer2 < __instance.getNumPlayers(); ePlayer2++)
+                        for (PlayerType ePlayer = 0; ePlayer < __instance.getNumPlayers(); ePlayer++)
                         {
                             // countHolyCities > 0 is a quick filter. The loop below still checks
                             // the holy city of the state religion specifically.
-                            if (__instance.player(ePlayer2).getTeam() == eTeam && __instance.player(ePlayer2).hasStateReligion() && __instance.player(ePlayer2).countHolyCities() > 0)
+                            if (__instance.player(ePlayer).getTeam() == eTeam && __instance.player(ePlayer).hasStateReligion() && __instance.player(ePlayer).countHolyCities() > 0)
                             {
-                                ReligionType eState = __instance.player(ePlayer2).getStateReligion();
+                                ReligionType eState = __instance.player(ePlayer).getStateReligion();
                                 bool shouldCount = false;
                                 foreach (City city in __instance.getCities())
                                 {
@@ -293,7 +293,7 @@ namespace ReligionVictory
                                     {
                                         // The holy city must belong to this same player. A holy
                                         // city held by a teammate does not count.
-                                        if(city.player() == __instance.player(ePlayer2))
+                                        if(city.player() == __instance.player(ePlayer))
                                         {
                                             Debug.Log("Holy City found in " + city.getName());
                                             shouldCount = true;
